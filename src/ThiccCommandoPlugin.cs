@@ -480,7 +480,7 @@ namespace ThiccCommando
                     continue;
                 }
             }
-            return BoneList.Count - 1;
+            return BoneList.Count;
         }
         private static SkinnedMeshRenderer[] GetBaseSkinRenderers(GameObject modelObject)
         {

@@ -24,6 +24,8 @@ namespace ThiccCommando.Tests
             skins = model.GetComponent<ModelSkinController>().skins;
         }
 
+        private Transform[] BodyBones => model.GetComponentsInChildren<SkinnedMeshRenderer>(true).Last().bones;
+
         [Fact]
         public void StartGivesBothMaterialsTheGameShader()
         {
@@ -74,6 +76,66 @@ namespace ThiccCommando.Tests
         {
             Assert.Equal(new[] { "ThiccCommando", "ThiccCommando", "VicePress", "VicePress" },
                 new[] { "THICCCOMMANDO", "THICCCOMMANDOALT", "VICEPRESSNORMIE", "VICEPRESS" }.Select(name => Host.Language.GetLocalizedStringByToken("PRINOLOR_SKIN_" + name + "_NAME")));
+        }
+
+        [Fact]
+        public void WearingVicePressHangsEachAccessoryOnItsBone()
+        {
+            try
+            {
+                skins[2].Apply(model);
+                DynamicBone[] dynamicBones = model.GetComponentsInChildren<DynamicBone>(true);
+                Assert.Equal(new[] { "tubeBase on head", "collarBase on chest", "holsterBase on stomach", "buckleBase on stomach", "buttBase on pelvis", "buldgeBase on pelvis" },
+                    dynamicBones.Select(dynamicBone => dynamicBone.name + " on " + dynamicBone.transform.parent.name));
+                Assert.All(dynamicBones, dynamicBone => Assert.Same(dynamicBone.transform, dynamicBone.m_Root));
+                Assert.Equal(new[] { "head", "head", "pelvis", "pelvis", "foot.l foot.r", "" },
+                    dynamicBones.Select(dynamicBone => string.Join(" ", dynamicBone.m_Colliders.Select(collider => collider.name))));
+                DynamicBone butt = dynamicBones[4];
+                Assert.Equal((0f, 0.2f, 0.9f, 0.5f), (butt.m_Damping, butt.m_Elasticity, butt.m_Stiffness, butt.m_Inert));
+                DynamicBoneCollider foot = butt.m_Colliders[0];
+                Assert.Equal((DynamicBoneCollider.Direction.X, 0.03f, DynamicBoneCollider.Bound.Outside, 0.15f), (foot.m_Direction, foot.m_Center.x, foot.m_Bound, foot.m_Radius));
+                Assert.Same(foot, foot.gameObject.GetComponent<DynamicBoneCollider>());
+            }
+            finally
+            {
+                skins[0].Apply(model);
+            }
+        }
+
+        [Fact]
+        public void WearingVicePressTwiceInsertsEachAccessoryBoneOnceAfterItsParentsSubtree()
+        {
+            try
+            {
+                skins[2].Apply(model);
+                skins[2].Apply(model);
+                Assert.Equal(new[] { "ROOT", "stomach", "chest", "head", "tubeBase", "collarBase", "holsterBase", "buckleBase", "pelvis", "thigh.l", "foot.l", "thigh.r", "foot.r", "buttBase", "buldgeBase" },
+                    BodyBones.Select(bone => bone.name));
+                Assert.Equal(6, model.GetComponentsInChildren<DynamicBone>(true).Length);
+            }
+            finally
+            {
+                skins[0].Apply(model);
+            }
+        }
+
+        [Fact]
+        public void WearingAnotherSkinTakesTheAccessoriesOffAndRestoresTheBones()
+        {
+            Transform[] before = BodyBones;
+            skins[2].Apply(model);
+            DynamicBone[] dynamicBones = model.GetComponentsInChildren<DynamicBone>(true);
+            DynamicBoneCollider[] colliders = dynamicBones.SelectMany(dynamicBone => dynamicBone.m_Colliders).ToArray();
+            skins[1].Apply(model);
+            Assert.Equal(before, BodyBones);
+            Assert.Empty(model.GetComponentsInChildren<DynamicBone>(true));
+            Assert.Empty(model.GetComponentsInChildren<DynamicBoneCollider>(true));
+            Assert.All(dynamicBones, dynamicBone => Assert.False(dynamicBone || dynamicBone.gameObject));
+            Assert.All(colliders, collider => Assert.False(collider));
+            skins[2].Apply(model);
+            Assert.Equal(6, model.GetComponentsInChildren<DynamicBone>(true).Length);
+            skins[0].Apply(model);
+            Assert.Equal(before, BodyBones);
         }
     }
 }
