@@ -1,5 +1,5 @@
-using System;
 using System.Linq;
+using System.Reflection;
 using RoR2;
 using ThiccCommando;
 using UnityEngine;
@@ -19,7 +19,7 @@ namespace Example
             CommandoBody = BuildCommandoBody();
             CommandoModel = CommandoBody.GetComponent<ModelLocator>().modelTransform.gameObject;
             ThiccCommandoPlugin plugin = new GameObject("BepInEx_Manager").AddComponent<ThiccCommandoPlugin>();
-            typeof(ThiccCommandoPlugin).GetMethod("Start", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(plugin, null);
+            typeof(ThiccCommandoPlugin).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plugin, null);
             BodyCatalog.SetBodyPrefabs(new[] { CommandoBody });
             BodyCatalog.availability.MakeAvailable();
             Language = new Language();
