@@ -28,7 +28,7 @@ namespace Example
 
         // A model whose renderers come, depth-first, guns at 0 and 3 and the body at 6, the body
         // directly under the model and skinned to the armature's bones.
-        private static GameObject BuildCommandoBody()
+        public static GameObject BuildCommandoBody()
         {
             GameObject body = new GameObject("CommandoBody");
             GameObject model = Child("mdlCommandoDualies", body.transform);

@@ -60,6 +60,10 @@ namespace ThiccCommando
                     Debug.Log("Asset at " + PrefabPath + " was not loaded");
                 }
             }
+            public Modification Copy()
+            {
+                return (Modification)MemberwiseClone();
+            }
         }
         class AppliedModifications
         {
@@ -148,7 +152,7 @@ namespace ThiccCommando
                 {
                     if (ThicnessAdded != null) 
                     {
-                        ClearSkinModifications(LastModelObject, ThicnessAdded);
+                        ClearSkinModifications(modelObject, ThicnessAdded);
                     }
                     return;
                 }
@@ -178,7 +182,7 @@ namespace ThiccCommando
                 {
                     if (ThicnessAdded != null)
                     {
-                        ClearSkinModifications(LastModelObject, ThicnessAdded);
+                        ClearSkinModifications(modelObject, ThicnessAdded);
                     }
                     return;
                 }
@@ -207,7 +211,7 @@ namespace ThiccCommando
                 {
                     if (ThicnessAdded != null)
                     {
-                        ClearSkinModifications(LastModelObject, ThicnessAdded);
+                        ClearSkinModifications(modelObject, ThicnessAdded);
                     }
                     return;
                 }
@@ -237,7 +241,7 @@ namespace ThiccCommando
                 {
                     if (ThicnessAdded != null)
                     {
-                        ClearSkinModifications(LastModelObject, ThicnessAdded);
+                        ClearSkinModifications(modelObject, ThicnessAdded);
                     }
                     return;
                 }
@@ -281,7 +285,7 @@ namespace ThiccCommando
             LastModelObject = modelObject;
             foreach (Modification modification in ModificationList)
             {
-                ApplyModification(modelObject, characterModel, modification, modifications);
+                ApplyModification(modelObject, characterModel, modification.Copy(), modifications);
             }
         }
         private static void ApplyModification(GameObject modelObject, CharacterModel characterModel, Modification modification, AppliedModifications modifications)
@@ -409,6 +413,9 @@ namespace ThiccCommando
                 }
             }
 
+            CharacterModel characterModel = modelObject.GetComponent<CharacterModel>();
+            SkinnedMeshRenderer[] skinnedmeshrenderers = modification.instance.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+            characterModel.baseRendererInfos = characterModel.baseRendererInfos.Where(info => !skinnedmeshrenderers.Contains(info.renderer)).ToArray();
             GameObject.Destroy(modification.inst_dynamicBone);
             GameObject.Destroy(modification.inst_armature);
             GameObject.Destroy(modification.instance);

@@ -120,6 +120,30 @@ namespace ThiccCommando.Tests
         }
 
         [Fact]
+        public void TwoModelsWearingVicePressEachTakeOnlyTheirOwnAccessoriesOff()
+        {
+            GameObject other = Host.BuildCommandoBody().GetComponent<ModelLocator>().modelTransform.gameObject;
+            Transform[] before = BodyBones;
+            try
+            {
+                skins[2].Apply(model);
+                skins[2].Apply(other);
+                skins[0].Apply(model);
+                Assert.Equal(before, BodyBones);
+                Assert.Empty(model.GetComponentsInChildren<DynamicBone>(true));
+                Assert.Equal(6, other.GetComponentsInChildren<DynamicBone>(true).Length);
+                Assert.Equal(15, other.GetComponentsInChildren<SkinnedMeshRenderer>(true).Last().bones.Length);
+                skins[0].Apply(other);
+                Assert.Empty(other.GetComponentsInChildren<DynamicBone>(true));
+                Assert.Equal(9, other.GetComponentsInChildren<SkinnedMeshRenderer>(true).Last().bones.Length);
+            }
+            finally
+            {
+                skins[0].Apply(model);
+            }
+        }
+
+        [Fact]
         public void WearingAnotherSkinTakesTheAccessoriesOffAndRestoresTheBones()
         {
             Transform[] before = BodyBones;
