@@ -540,7 +540,7 @@ namespace ThiccCommando
         internal static BepInEx.Logging.ManualLogSource InstanceLogger => Instance?.Logger;
         private void Start()
         {
-            BeforeAwake();
+            HookSkinDefApply();
             DefaultSkinChestPiece = base.Config.Bind<int>("DefaultSkin ChestPiece", "Choose what ChestPiece you would like to use for the DefaultSkin", 1, "1) Default / 2) JetPack");
             MasteryThiccness = base.Config.Bind<int>("Mastery Thiccness", "Option for those who wants some more thiccnes", 1, "1) Normie / 2) Default Thiccness");
             using (var assetStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("ThiccCommando.prinolorthicccommando"))
@@ -550,14 +550,14 @@ namespace ThiccCommando
             BodyCatalog.availability.CallWhenAvailable(BodyCatalogInit);
             HookEndpointManager.Add(typeof(Language).GetMethod("LoadStrings"), new Action<Action<Language>, Language>(LanguageLoadStrings));
             ReplaceShaders();
-            AfterAwake();
+            PrepareModifications();
         }
         void Awake()
         {
             Instance = this;
         }
 
-        void BeforeAwake()
+        void HookSkinDefApply()
         {
             Instance = this;
             new Hook(typeof(SkinDef).GetMethod("Apply"), new Action<Action<SkinDef, GameObject>, SkinDef, GameObject>(SkinDefApply1)).Apply();
@@ -567,7 +567,7 @@ namespace ThiccCommando
 
         }
 
-        void AfterAwake()
+        void PrepareModifications()
         {
             Buckle = new Modification("buckleBase.prefab", "stomach", "CommandoBody", true, assetBundle);
             Buckle.dynamicBoneData = new DynamicBoneData(
@@ -898,24 +898,24 @@ namespace ThiccCommando
                 ModelSkinController ModelSkinController = ModelObject.GetComponent<ModelSkinController>();
 
                 Renderer[] Renders = ModelObject.GetComponentsInChildren<Renderer>(true);
-                SkinDef CommandoThiccCommandoSkin = ScriptableObject.CreateInstance<SkinDef>();
+                SkinDef CommandoThiccCommandoAltSkin = ScriptableObject.CreateInstance<SkinDef>();
 
-                CommandoThiccCommandoSkin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\ThiccCommando\\Icons\\ThiccCommandoAltIcon.png");
+                CommandoThiccCommandoAltSkin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\ThiccCommando\\Icons\\ThiccCommandoAltIcon.png");
 
-                CommandoThiccCommandoSkin.name = SkinName;
-                CommandoThiccCommandoSkin.nameToken = "PRINOLOR_SKIN_THICCCOMMANDOALT_NAME";
-                CommandoThiccCommandoSkin.rootObject = ModelObject;
+                CommandoThiccCommandoAltSkin.name = SkinName;
+                CommandoThiccCommandoAltSkin.nameToken = "PRINOLOR_SKIN_THICCCOMMANDOALT_NAME";
+                CommandoThiccCommandoAltSkin.rootObject = ModelObject;
 
-                CommandoThiccCommandoSkin.baseSkins = new SkinDef[]
+                CommandoThiccCommandoAltSkin.baseSkins = new SkinDef[]
                 {
                 ModelSkinController.skins[0]
                 };
 
-                CommandoThiccCommandoSkin.unlockableDef = null;
+                CommandoThiccCommandoAltSkin.unlockableDef = null;
 
-                CommandoThiccCommandoSkin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
+                CommandoThiccCommandoAltSkin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
 
-                CommandoThiccCommandoSkin.rendererInfos = new CharacterModel.RendererInfo[]
+                CommandoThiccCommandoAltSkin.rendererInfos = new CharacterModel.RendererInfo[]
                 {
                 new CharacterModel.RendererInfo
                 {
@@ -926,7 +926,7 @@ namespace ThiccCommando
                 }
                 };
 
-                CommandoThiccCommandoSkin.meshReplacements = new SkinDef.MeshReplacement[]
+                CommandoThiccCommandoAltSkin.meshReplacements = new SkinDef.MeshReplacement[]
                 {
                 new SkinDef.MeshReplacement
                 {
@@ -935,14 +935,14 @@ namespace ThiccCommando
                 }
                 };
 
-                CommandoThiccCommandoSkin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
-                CommandoThiccCommandoSkin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
+                CommandoThiccCommandoAltSkin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
+                CommandoThiccCommandoAltSkin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
 
                 Array.Resize(ref ModelSkinController.skins, ModelSkinController.skins.Length + 1);
-                ModelSkinController.skins[ModelSkinController.skins.Length - 1] = CommandoThiccCommandoSkin;
+                ModelSkinController.skins[ModelSkinController.skins.Length - 1] = CommandoThiccCommandoAltSkin;
                 BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(BodyGameObject)] = ModelSkinController.skins;
 
-                ThiccCommandoPlugin.CommandoBodyThiccCommandoAltSkinAdded(CommandoThiccCommandoSkin, BodyGameObject);
+                ThiccCommandoPlugin.CommandoBodyThiccCommandoAltSkinAdded(CommandoThiccCommandoAltSkin, BodyGameObject);
             }
             catch (Exception ex)
             {
@@ -971,24 +971,24 @@ namespace ThiccCommando
                 ModelSkinController ModelSkinController = ModelObject.GetComponent<ModelSkinController>();
 
                 Renderer[] Renders = ModelObject.GetComponentsInChildren<Renderer>(true);
-                SkinDef CommandobodyvicepressnormieSkin = ScriptableObject.CreateInstance<SkinDef>();
+                SkinDef CommandoVicePressNormieSkin = ScriptableObject.CreateInstance<SkinDef>();
 
-                CommandobodyvicepressnormieSkin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\ThiccCommando\\Icons\\VicePressNormieIcon.png");
+                CommandoVicePressNormieSkin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\ThiccCommando\\Icons\\VicePressNormieIcon.png");
 
-                CommandobodyvicepressnormieSkin.name = SkinName;
-                CommandobodyvicepressnormieSkin.nameToken = "PRINOLOR_SKIN_VICEPRESSNORMIE_NAME";
-                CommandobodyvicepressnormieSkin.rootObject = ModelObject;
+                CommandoVicePressNormieSkin.name = SkinName;
+                CommandoVicePressNormieSkin.nameToken = "PRINOLOR_SKIN_VICEPRESSNORMIE_NAME";
+                CommandoVicePressNormieSkin.rootObject = ModelObject;
 
-                CommandobodyvicepressnormieSkin.baseSkins = new SkinDef[]
+                CommandoVicePressNormieSkin.baseSkins = new SkinDef[]
                 {
                 ModelSkinController.skins[0]
                 };
 
-                CommandobodyvicepressnormieSkin.unlockableDef = null;
+                CommandoVicePressNormieSkin.unlockableDef = null;
 
-                CommandobodyvicepressnormieSkin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
+                CommandoVicePressNormieSkin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
 
-                CommandobodyvicepressnormieSkin.rendererInfos = new CharacterModel.RendererInfo[]
+                CommandoVicePressNormieSkin.rendererInfos = new CharacterModel.RendererInfo[]
                 {
                 new CharacterModel.RendererInfo
                 {
@@ -1014,7 +1014,7 @@ namespace ThiccCommando
 
                 };
 
-                CommandobodyvicepressnormieSkin.meshReplacements = new SkinDef.MeshReplacement[]
+                CommandoVicePressNormieSkin.meshReplacements = new SkinDef.MeshReplacement[]
                 {
                 new SkinDef.MeshReplacement
                 {
@@ -1033,14 +1033,14 @@ namespace ThiccCommando
                 }
                 };
 
-                CommandobodyvicepressnormieSkin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
-                CommandobodyvicepressnormieSkin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
+                CommandoVicePressNormieSkin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
+                CommandoVicePressNormieSkin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
 
                 Array.Resize(ref ModelSkinController.skins, ModelSkinController.skins.Length + 1);
-                ModelSkinController.skins[ModelSkinController.skins.Length - 1] = CommandobodyvicepressnormieSkin;
+                ModelSkinController.skins[ModelSkinController.skins.Length - 1] = CommandoVicePressNormieSkin;
                 BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(BodyGameObject)] = ModelSkinController.skins;
 
-                ThiccCommandoPlugin.CommandoBodyVicePressNormieSkinAdded(CommandobodyvicepressnormieSkin, BodyGameObject);
+                ThiccCommandoPlugin.CommandoBodyVicePressNormieSkinAdded(CommandoVicePressNormieSkin, BodyGameObject);
             }
             catch (Exception ex)
             {
@@ -1070,24 +1070,24 @@ namespace ThiccCommando
                 ModelSkinController ModelSkinController = ModelObject.GetComponent<ModelSkinController>();
 
                 Renderer[] Renders = ModelObject.GetComponentsInChildren<Renderer>(true);
-                SkinDef CommandobodyvicepressSkin = ScriptableObject.CreateInstance<SkinDef>();
+                SkinDef CommandoVicePressSkin = ScriptableObject.CreateInstance<SkinDef>();
 
-                CommandobodyvicepressSkin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\ThiccCommando\\Icons\\VicePressIcon.png");
+                CommandoVicePressSkin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\ThiccCommando\\Icons\\VicePressIcon.png");
 
-                CommandobodyvicepressSkin.name = SkinName;
-                CommandobodyvicepressSkin.nameToken = "PRINOLOR_SKIN_VICEPRESS_NAME";
-                CommandobodyvicepressSkin.rootObject = ModelObject;
+                CommandoVicePressSkin.name = SkinName;
+                CommandoVicePressSkin.nameToken = "PRINOLOR_SKIN_VICEPRESS_NAME";
+                CommandoVicePressSkin.rootObject = ModelObject;
 
-                CommandobodyvicepressSkin.baseSkins = new SkinDef[]
+                CommandoVicePressSkin.baseSkins = new SkinDef[]
                 {
                 ModelSkinController.skins[0]
                 };
 
-                CommandobodyvicepressSkin.unlockableDef = null;
+                CommandoVicePressSkin.unlockableDef = null;
 
-                CommandobodyvicepressSkin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
+                CommandoVicePressSkin.gameObjectActivations = Array.Empty<SkinDef.GameObjectActivation>();
 
-                CommandobodyvicepressSkin.rendererInfos = new CharacterModel.RendererInfo[]
+                CommandoVicePressSkin.rendererInfos = new CharacterModel.RendererInfo[]
                 {
                 new CharacterModel.RendererInfo
                 {
@@ -1113,7 +1113,7 @@ namespace ThiccCommando
 
                 };
 
-                CommandobodyvicepressSkin.meshReplacements = new SkinDef.MeshReplacement[]
+                CommandoVicePressSkin.meshReplacements = new SkinDef.MeshReplacement[]
                 {
                 new SkinDef.MeshReplacement
                 {
@@ -1132,14 +1132,14 @@ namespace ThiccCommando
                 }
                 };
 
-                CommandobodyvicepressSkin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
-                CommandobodyvicepressSkin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
+                CommandoVicePressSkin.minionSkinReplacements = Array.Empty<SkinDef.MinionSkinReplacement>();
+                CommandoVicePressSkin.projectileGhostReplacements = Array.Empty<SkinDef.ProjectileGhostReplacement>();
 
                 Array.Resize(ref ModelSkinController.skins, ModelSkinController.skins.Length + 1);
-                ModelSkinController.skins[ModelSkinController.skins.Length - 1] = CommandobodyvicepressSkin;
+                ModelSkinController.skins[ModelSkinController.skins.Length - 1] = CommandoVicePressSkin;
                 BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(BodyGameObject)] = ModelSkinController.skins;
 
-                ThiccCommandoPlugin.CommandoBodyVicePressSkinAdded(CommandobodyvicepressSkin, BodyGameObject);
+                ThiccCommandoPlugin.CommandoBodyVicePressSkinAdded(CommandoVicePressSkin, BodyGameObject);
             }
             catch (Exception ex)
             {
