@@ -290,9 +290,7 @@ namespace ThiccCommando
         }
         private static void ApplyModification(GameObject modelObject, CharacterModel characterModel, Modification modification, AppliedModifications modifications)
         {
-            string BodyName = modification.bodyname;
-            string p_name = modification.parentname;
-            Transform parent = BriteFenMods.Utils.FindChildInTree(modelObject.transform, p_name);
+            Transform parent = BriteFenMods.Utils.FindChildInTree(modelObject.transform, modification.parentname);
             GameObject instance;
 
             if (modification.affectsbasemodel)
@@ -324,7 +322,7 @@ namespace ThiccCommando
                 modification.instance = instance;
 
                 Transform armature = GetArmature(instance);
-                armature.transform.SetParent(parent, false);
+                armature.SetParent(parent, false);
                 modification.inst_armature = armature.gameObject;
             }
             modification.instance = instance;
@@ -419,8 +417,7 @@ namespace ThiccCommando
             GameObject.Destroy(modification.inst_dynamicBone);
             GameObject.Destroy(modification.inst_armature);
             GameObject.Destroy(modification.instance);
-            bool status = modifications.OtherModifications.Remove(modification);
-            if(!status)
+            if(!modifications.OtherModifications.Remove(modification))
                 InstanceLogger.LogError("Skin Modification was not removed");
         }
 
@@ -460,15 +457,14 @@ namespace ThiccCommando
                 {
                     TriggerPoint = i;
                 }
-                Transform _parent = transform.transform.parent;
+                Transform _parent = transform.parent;
                 if (_parent == targetBone)
                 {
                     UsedBones.Add(transform, true);
                     continue;
                 }
                 
-                bool TransformFlag = UsedBones.ContainsKey(_parent);
-                if (TransformFlag)
+                if (UsedBones.ContainsKey(_parent))
                 {
                     if (UsedBones[_parent])
                         UsedBones.Add(transform, true);
@@ -530,7 +526,7 @@ namespace ThiccCommando
             for (int i = 0; i < obj.transform.childCount; i++)
             {
                 Transform check = GetArmatureHelper(obj.transform.GetChild(i).gameObject);
-                if((bool)check) return check;
+                if(check) return check;
             }
             return null;
         }
@@ -763,10 +759,8 @@ namespace ThiccCommando
 
         private static void ReplaceShaders()
         {
-            var ChestPiece = LoadMaterialWithReplacedShader("Assets/Resources/Commando/MatMando.mat", "Hopoo Games/Deferred/Standard");
-            materialsWithRoRShader.Add(ChestPiece);
-            var VPChestPiece = LoadMaterialWithReplacedShader("Assets/Resources/VPCommando/VPMat.mat", "Hopoo Games/Deferred/Standard");
-            materialsWithRoRShader.Add(VPChestPiece);
+            materialsWithRoRShader.Add(LoadMaterialWithReplacedShader("Assets/Resources/Commando/MatMando.mat", "Hopoo Games/Deferred/Standard"));
+            materialsWithRoRShader.Add(LoadMaterialWithReplacedShader("Assets/Resources/VPCommando/VPMat.mat", "Hopoo Games/Deferred/Standard"));
         }
         private static readonly List<Material> materialsWithRoRShader = new List<Material>();
 
